@@ -1,0 +1,9 @@
+namespace SeldeLia.DevKit.Monitoring.Domain;
+
+/// <summary>
+/// Removes traces that have passed the retention period.
+/// </summary>
+internal interface IOldTracesRemover
+{
+    Task Remove();
+}
