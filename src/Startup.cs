@@ -26,6 +26,14 @@ public static class Startup
         if (!LicenseValidatorService.ValidateLicense(builder.Services, 0, "Monitoring"))
             return;
 
+        builder.AddMonitoringModuleServices();
+    }
+
+    /// <summary>
+    /// The module's own registrations, made once the licence check has passed.
+    /// </summary>
+    internal static void AddMonitoringModuleServices(this WebApplicationBuilder builder)
+    {
         builder.Services.RegisterHandlers(typeof(Startup));
 
         builder.Services.AddHealthChecks();
@@ -44,6 +52,7 @@ public static class Startup
         builder.Services.AddValidatorsFromAssembly(typeof(Startup).Assembly);
 
         builder.Services.AddTransient<TracingMiddleware>();
+        builder.Services.AddTransient<HttpRequestLoggingMiddleware>();
         
         builder.AddOpenTelemetry();
     }
@@ -58,6 +67,7 @@ public static class Startup
         // The middleware is resolved from the container, which works because AddMonitoringModule
         // registered it as transient.
         app.UseMiddleware<TracingMiddleware>();
+        app.UseMiddleware<HttpRequestLoggingMiddleware>();
 
         app.MapHealthChecks(settings!.Service!.HealthCheckPath!);
 

@@ -17,7 +17,7 @@ internal class MonitoringExceptions
     /// <summary>
     /// The placeholders fill the message in order: the minimum first, then the maximum.
     /// </summary>
-    public static ApplicationException MetricInsightsTimeRangeIsLimited(int min, int max) => new ApplicationException(nameof(MonitoringMessageKeys.Metric_Insights_TimeRange_Is_Limited), typeof(MonitoringResource),
+    public static ApplicationException MetricInsightsTimeRangeIsLimited(int min, int max) => new ApplicationException(nameof(MonitoringResource.Metric_Insights_TimeRange_Is_Limited), typeof(MonitoringResource),
         new List<MessagePlaceholder>
         {
             MessagePlaceholder.CreatePlainText(min.ToString()),

@@ -79,11 +79,11 @@ namespace SeldeLia.DevKit.Monitoring.Infrastructure
                         g => new
                         {
                             Date = g.Key,
-                            Value = metricType == MetricType.Sum
+                            Value = metricType == MetricType.Counter
                                ? g.Sum(s => s.Value)
-                               : metricType == MetricType.First
+                               : metricType == MetricType.Histogram
                                     ? g.OrderByDescending(s => s.CreationTime.DateTime).First().Value
-                                    : metricType == MetricType.Avg || metricType == MetricType.Gauge
+                                    : metricType == MetricType.Summary || metricType == MetricType.Gauge
                                         ? g.Average(s => s.Value)
                                         : 0
                         })

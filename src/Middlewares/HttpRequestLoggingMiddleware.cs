@@ -1,5 +1,6 @@
 using SeldeLia.DevKit.Web.Filters;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
@@ -16,6 +17,8 @@ namespace SeldeLia.DevKit.Monitoring.Middlewares
         public async Task InvokeAsync(HttpContext context, RequestDelegate next)
         {
             var startTime = Stopwatch.GetTimestamp();
+            // The body and form below are read synchronously, which Kestrel refuses unless allowed.
+            context.Features.Get<IHttpBodyControlFeature>()!.AllowSynchronousIO = true;
             var hasDoNotLogRequestBody = context.GetEndpoint()?.Metadata.GetMetadata<DoNotLogRequestBodyAttribute>() != null;
 
             _logger.LogInformation($"Received Http request: {context.Request.Method}:{GetRequestUrl(context)}:\n" +
