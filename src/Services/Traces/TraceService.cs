@@ -73,9 +73,9 @@ internal class TraceService : ApplicationService, ITraceService
             return;
         }
 
-        // A trace that is not completed and is older than 20 seconds counts as incomplete. The age
-        // is measured against local time.
-        if (trace.CreationTime.DateTime < DateTime.Now.AddSeconds(-20))
+        // A trace that is not completed and is older than 20 seconds counts as incomplete. The
+        // creation time is UTC, so the age is measured against UTC.
+        if (trace.CreationTime.DateTime < DateTime.UtcNow.AddSeconds(-20))
         {
             await _requestDispatcher.SendCommand(new SetTraceAsIncompleteRequest(trace.Id));
             trace.Status = Domain.TraceStatus.Incomplete;
