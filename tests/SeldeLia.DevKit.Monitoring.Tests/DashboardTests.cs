@@ -1,5 +1,3 @@
-using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
 using SeldeLia.DevKit.Contracts.Dtos;
 using SeldeLia.DevKit.Core.Helpers;
 using SeldeLia.DevKit.Monitoring.Domain;
@@ -14,19 +12,8 @@ namespace SeldeLia.DevKit.Monitoring.Tests;
 
 /// <summary>Jobs 10 to 22: the services a dashboard calls, on records written through the module's code.</summary>
 [Collection("Monitoring")]
-public sealed class DashboardTests : IAsyncDisposable
+public sealed class DashboardTests(MongoStandIn mongo) : ModuleScope(mongo)
 {
-    private readonly WebApplication _app;
-    private readonly IServiceScope _scope;
-
-    public DashboardTests(MongoStandIn mongo)
-    {
-        _app = mongo.BuildApp();
-        _scope = _app.Services.CreateScope();
-    }
-
-    private T Get<T>() => _scope.ServiceProvider.GetRequiredService<T>();
-
     private Trace AddTrace(string id, string actorId = "user-1", string path = "/orders", int statusCode = 200,
         RequestMethod method = RequestMethod.Get, TimeSpan age = default, bool complete = true)
     {
@@ -66,7 +53,7 @@ public sealed class DashboardTests : IAsyncDisposable
         Assert.True(result.IsSuccess);
         Assert.Equal(("t1", "/orders", TraceStatus.Completed), (result.Value.Id, result.Value.Path, result.Value.Status));
         Assert.Equal(("ada@example.com", 2L), (result.Value.ActorEmail, result.Value.LogsCount));
-        Assert.True(result.Value.EndDateTime.DateTime >= result.Value.StartDateTime.DateTime);
+        Assert.InRange(result.Value.StartDateTime.DateTime, DateTime.UtcNow.AddMinutes(-1), result.Value.EndDateTime.DateTime);
     }
 
     [Fact]
@@ -283,11 +270,5 @@ public sealed class DashboardTests : IAsyncDisposable
         Assert.Equal(id, removed.Value.Id);
         Assert.Empty(await Get<IServiceRepository>().GetListAsync());
         Assert.Equal($"Service '{id}' was not found.", again.Message);
-    }
-
-    public async ValueTask DisposeAsync()
-    {
-        _scope.Dispose();
-        await _app.DisposeAsync();
     }
 }

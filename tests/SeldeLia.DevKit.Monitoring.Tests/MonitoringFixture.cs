@@ -72,6 +72,27 @@ public sealed class MongoStandIn : IDisposable
     public void Dispose() => _process.Kill();
 }
 
+/// <summary>A test with the module built behind the licence check, on its own database, and a scope in it.</summary>
+public abstract class ModuleScope : IAsyncDisposable
+{
+    private readonly WebApplication _app;
+    private readonly IServiceScope _scope;
+
+    protected ModuleScope(MongoStandIn mongo)
+    {
+        _app = mongo.BuildApp();
+        _scope = _app.Services.CreateScope();
+    }
+
+    protected T Get<T>() => _scope.ServiceProvider.GetRequiredService<T>();
+
+    public async ValueTask DisposeAsync()
+    {
+        _scope.Dispose();
+        await _app.DisposeAsync();
+    }
+}
+
 internal static class Records
 {
     /// <summary>Moves an entity's creation time into the past, as if it had been written that long ago.</summary>

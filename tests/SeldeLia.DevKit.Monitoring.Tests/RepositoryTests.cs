@@ -1,5 +1,3 @@
-using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
 using SeldeLia.DevKit.Core.Helpers;
 using SeldeLia.DevKit.Monitoring.Domain;
 using Xunit;
@@ -8,19 +6,8 @@ namespace SeldeLia.DevKit.Monitoring.Tests;
 
 /// <summary>The repository rules the jobs rest on, against the MongoDB stand-in.</summary>
 [Collection("Monitoring")]
-public sealed class RepositoryTests : IAsyncDisposable
+public sealed class RepositoryTests(MongoStandIn mongo) : ModuleScope(mongo)
 {
-    private readonly WebApplication _app;
-    private readonly IServiceScope _scope;
-
-    public RepositoryTests(MongoStandIn mongo)
-    {
-        _app = mongo.BuildApp();
-        _scope = _app.Services.CreateScope();
-    }
-
-    private T Get<T>() => _scope.ServiceProvider.GetRequiredService<T>();
-
     [Fact]
     public async Task Trace_search_pages_from_1_sorts_either_way_and_filters_as_TracesCount_counts()
     {
@@ -51,6 +38,8 @@ public sealed class RepositoryTests : IAsyncDisposable
         Assert.Equal(2, await traces.TracesCount("Tests", null, "a.B", null, null, null));
         Assert.Equal(3, await traces.TracesCount(null, null, null, RequestMethod.Get, null, null));
         Assert.Equal(0, await traces.TracesCount("Other", null, null, null, null, null));
+        Assert.Equal(0, await traces.TracesCount("Tests", null, null, null, DateTime.UtcNow.AddMinutes(1), null));
+        Assert.Equal(4, await traces.TracesCount("Tests", null, null, null, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow));
     }
 
     [Fact]
@@ -92,11 +81,5 @@ public sealed class RepositoryTests : IAsyncDisposable
         var bySecond = await metrics.GetMetricsBySecond("Tests", "m", DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow, type);
 
         Assert.Equal([(second, expected)], bySecond.Select(kv => (kv.Key, kv.Value)));
-    }
-
-    public async ValueTask DisposeAsync()
-    {
-        _scope.Dispose();
-        await _app.DisposeAsync();
     }
 }
