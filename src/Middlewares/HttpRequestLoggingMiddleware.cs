@@ -1,6 +1,5 @@
 using SeldeLia.DevKit.Web.Filters;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
@@ -17,13 +16,11 @@ namespace SeldeLia.DevKit.Monitoring.Middlewares
         public async Task InvokeAsync(HttpContext context, RequestDelegate next)
         {
             var startTime = Stopwatch.GetTimestamp();
-            // The body and form below are read synchronously, which Kestrel refuses unless allowed.
-            context.Features.Get<IHttpBodyControlFeature>()!.AllowSynchronousIO = true;
             var hasDoNotLogRequestBody = context.GetEndpoint()?.Metadata.GetMetadata<DoNotLogRequestBodyAttribute>() != null;
 
             _logger.LogInformation($"Received Http request: {context.Request.Method}:{GetRequestUrl(context)}:\n" +
                 $"Request Headers:\n{GetHeaders(context.Request.Headers)}\n\n" +
-                $"Request Body:\n{(hasDoNotLogRequestBody ? "Sensitive data redacted" : GetRequestBody(context.Request))}\n\n" +
+                $"Request Body:\n{(hasDoNotLogRequestBody ? "Sensitive data redacted" : await GetRequestBody(context.Request))}\n\n" +
                 $"Request Query:\n{GetQueryData(context.Request)}\n\n" +
                 $"Request Form:\n{(hasDoNotLogRequestBody ? "Sensitive data redacted" : GetFormData(context.Request))}");
 
@@ -45,14 +42,14 @@ namespace SeldeLia.DevKit.Monitoring.Middlewares
                 h => SensitiveHeaders.Contains(h.Key, StringComparer.OrdinalIgnoreCase) ? new StringValues("Sensitive data redacted") : h.Value),
                 Formatting.Indented);
 
-        private static string GetRequestBody(HttpRequest request)
+        private static async Task<string> GetRequestBody(HttpRequest request)
         {
             var bodyStr = string.Empty;
             request.EnableBuffering();
 
             using (StreamReader reader = new(request.Body, System.Text.Encoding.UTF8, true, 1024, true))
             {
-                bodyStr = reader.ReadToEnd();
+                bodyStr = await reader.ReadToEndAsync();
             }
 
             request.Body.Position = 0;
