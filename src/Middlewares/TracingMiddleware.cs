@@ -23,7 +23,8 @@ namespace SeldeLia.DevKit.Monitoring.Middlewares
 
         public async Task InvokeAsync(HttpContext context, RequestDelegate next)
         {
-            using var activity = Activity.Current ?? new Activity(OPERATION_NAME);
+            // Only an activity started here is stopped here; the hosting layer stops its own.
+            var activity = Activity.Current ?? new Activity(OPERATION_NAME);
             if(activity.OperationName == OPERATION_NAME)
             {
                 activity.Start();
@@ -32,13 +33,24 @@ namespace SeldeLia.DevKit.Monitoring.Middlewares
             var tags = ExtractTags(context, activity);
             var trace = await CreateAndLogTraceAsync(context, activity, tags);
 
-            await next(context);
-
-            if (activity.OperationName == OPERATION_NAME)
+            try
             {
-                activity.Stop();
+                await next(context);
             }
-            await CompleteAndLogTraceAsync(context, trace.Id);
+            catch when (!context.Response.HasStarted)
+            {
+                // The server answers an unhandled exception with 500, so the trace records that.
+                context.Response.StatusCode = StatusCodes.Status500InternalServerError;
+                throw;
+            }
+            finally
+            {
+                if (activity.OperationName == OPERATION_NAME)
+                {
+                    activity.Stop();
+                }
+                await CompleteAndLogTraceAsync(context, trace.Id);
+            }
         }
 
         private Dictionary<string, string> ExtractTags(HttpContext context, Activity activity)

@@ -25,16 +25,21 @@ public class PipelineTests(MongoStandIn mongo)
 {
     private const string TraceId = "0af7651916cd43dd8448eb211c80319c";
 
+    /// <summary>Whether the hosting layer's activity was already stopped when the module handed the request back.</summary>
+    private bool _hostingActivityStoppedByTheModule;
+
     /// <summary>Starts the host on a free port, with a signed-in user, and sends it one request.</summary>
     private async Task<(WebApplication App, HttpResponseMessage Response)> Serve(HttpRequestMessage request)
     {
-        var app = mongo.BuildApp(beforeModule: app => app.Use((context, next) =>
+        var app = mongo.BuildApp(beforeModule: app => app.Use(async (context, next) =>
         {
             context.User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, "user-1")], "Test"));
-            return next(context);
+            await next(context);
+            _hostingActivityStoppedByTheModule = Activity.Current!.IsStopped;
         }));
         app.MapPost("/orders", async (HttpRequest r) => await new StreamReader(r.Body).ReadToEndAsync());
         app.MapPost("/login", () => "ok").WithMetadata(new DoNotLogRequestBodyAttribute());
+        app.MapGet("/fail", string () => throw new InvalidOperationException("fails"));
         await app.StartAsync();
 
         var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
@@ -99,6 +104,13 @@ public class PipelineTests(MongoStandIn mongo)
         Assert.Equal("Microsoft.AspNetCore.Hosting.HttpRequestIn", trace.OperationName);
         Assert.Equal(("GET", "tests", "user-1", "404"), (trace.Attributes["http.method"], trace.Attributes["http.user_agent"],
             trace.Attributes["user.claim.nameidentifier"], trace.Attributes["http.status_code"]));
+        Assert.False(_hostingActivityStoppedByTheModule);
+
+        // A request whose endpoint throws is completed too, with the 500 the server answers.
+        var (failing, response) = await Serve(new HttpRequestMessage(HttpMethod.Get, "/fail"));
+        await using var ___ = failing;
+        var failed = await Get<ITraceRepository>(failing).GetByIdAsync(TraceId);
+        Assert.Equal((500, TraceStatus.Completed, 500, "500"), ((int)response.StatusCode, failed.Status, failed.StatusCode, failed.Attributes.GetValueOrDefault("http.status_code")));
     }
 
     [Fact]
