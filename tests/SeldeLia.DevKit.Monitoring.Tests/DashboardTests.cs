@@ -116,6 +116,14 @@ public sealed class DashboardTests(MongoStandIn mongo) : ModuleScope(mongo)
 
         Assert.Equal([0L, 1, 0, 1], result.Value.Select(i => i.Count));
         Assert.Equal(DateTime.Today.ToString("dd MMM", System.Globalization.CultureInfo.InvariantCulture), result.Value.Last().Date);
+
+        // A range ending earlier in its day than it starts still holds its last day.
+        var endsEarlierInTheDay = await Get<ITraceService>().GetTraceInsights(new SearchInsightsInputDto
+        {
+            ServiceName = "Tests", FromDateTime = DateTime.Today.AddDays(-2).AddHours(10), ToDateTime = DateTime.Today.AddHours(9)
+        });
+        Assert.Equal(3, endsEarlierInTheDay.Value.Count());
+        Assert.Equal(result.Value.Last().Date, endsEarlierInTheDay.Value.Last().Date);
     }
 
     [Fact]

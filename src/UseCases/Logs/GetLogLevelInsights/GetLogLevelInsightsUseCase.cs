@@ -27,7 +27,7 @@ internal class GetLogLevelInsightsUseCase : BaseQueryHandler, IRequestHandler<Ge
     public async Task<IEnumerable<GetLogLevelInsightsDto>> Handle(GetLogLevelInsightsRequest request, CancellationToken cancellationToken)
     {
         // Build the full list of dates
-        var allDates = Enumerable.Range(0, (request.ToDateTime - request.FromDateTime).Days + 1)
+        var allDates = Enumerable.Range(0, (request.ToDateTime.Date - request.FromDateTime.Date).Days + 1)
             .Select(offset => request.FromDateTime.AddDays(offset).Date)
             .ToList();
 

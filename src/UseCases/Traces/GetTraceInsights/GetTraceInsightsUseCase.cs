@@ -21,9 +21,9 @@ internal class GetTraceInsightsUseCase(IMapper mapper,
         var insights = new List<GetTraceInsightsDto>();
 
         // One entry per calendar day, from the start date to the end date inclusive. For example,
-        // 1st 10:00 to 3rd 09:00 is 1 whole day, +1 gives 2 dates: the 1st and the 2nd. A range
-        // shorter than a day still yields one date, and an end before the start makes Range throw.
-        var allDates = Enumerable.Range(0, (request.ToDateTime - request.FromDateTime).Days + 1)
+        // 1st 10:00 to 3rd 09:00 is 2 days between the dates, +1 gives 3 dates: the 1st to the 3rd.
+        // A range within one day yields one date, and an end before the start makes Range throw.
+        var allDates = Enumerable.Range(0, (request.ToDateTime.Date - request.FromDateTime.Date).Days + 1)
             .Select(offset => request.FromDateTime.AddDays(offset).Date)
             .ToList();
 
