@@ -74,6 +74,20 @@ public sealed class DashboardTests(MongoStandIn mongo) : ModuleScope(mongo)
         Assert.Equal(TraceStatus.Incomplete, (await Get<ITraceService>().GetTrace("stale")).Value.Status);
         Assert.Equal(TraceStatus.Incomplete, (await Get<ITraceRepository>().GetByIdAsync("stale")).Status);
         Assert.Equal(TraceStatus.Pending, (await Get<ITraceService>().GetTrace("fresh")).Value.Status);
+
+        // On a server ahead of UTC, a fresh trace is still fresh.
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            Assert.Equal(TraceStatus.Pending, (await Get<ITraceService>().GetTrace("fresh")).Value.Status);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
     }
 
     [Fact]
