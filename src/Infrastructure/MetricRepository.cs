@@ -34,12 +34,10 @@ namespace SeldeLia.DevKit.Monitoring.Infrastructure
         {
             // Grouping on Name yields each distinct metric name once; the order of the result is
             // not set.
-            var metricNames = await _metrics.Aggregate()
+            return await _metrics.Aggregate()
                 .Group(t => t.Name, g => new { Name = g.Key })
                 .Project(g => g.Name)
                 .ToListAsync();
-
-            return metricNames;
         }
 
         public async Task<Dictionary<DateTime, double>> GetMetricsBySecond(

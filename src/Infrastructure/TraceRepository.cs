@@ -109,13 +109,11 @@ internal class TraceRepository : MongoDbBaseRepository<Trace>, ITraceRepository
         // Skip is recordsPerPage * (pageNumber - 1), so pages are 1-based: with 20 per page, page
         // 3 skips 40 and returns records 41 to 60. A pageNumber of 0 or less gives a negative
         // skip.
-        var result = await _traces.Find(filter)
+        return await _traces.Find(filter)
             .Sort(BuildSortDefinition(sortBy, sortOrder))
             .Skip(recordsPerPage * (pageNumber - 1))
             .Limit(recordsPerPage)
             .ToListAsync();
-
-        return result;
     }
 
     /// <summary>
@@ -146,9 +144,7 @@ internal class TraceRepository : MongoDbBaseRepository<Trace>, ITraceRepository
 
         var filter = filters.Any() ? filterBuilder.And(filters) : filterBuilder.Empty;
 
-        var result = await _traces.CountDocumentsAsync(filter);
-
-        return result;
+        return await _traces.CountDocumentsAsync(filter);
     }
 
     /// <summary>
@@ -159,15 +155,13 @@ internal class TraceRepository : MongoDbBaseRepository<Trace>, ITraceRepository
         var filterBuilder = Builders<Trace>.Filter;
         var filters = new List<FilterDefinition<Trace>>();
 
-        if (!string.IsNullOrWhiteSpace(serviceName)) filters.Add(filterBuilder.Eq(log => log.ServiceName, serviceName));
+        if (!string.IsNullOrWhiteSpace(serviceName)) filters.Add(filterBuilder.Eq(t => t.ServiceName, serviceName));
         filters.Add(filterBuilder.Gte(t => t.CreationTime.DateTime, fromDateTime));
         filters.Add(filterBuilder.Lte(t => t.CreationTime.DateTime, toDateTime));
-        filters.Add(filterBuilder.Eq(log => log.StatusCode, statusCode));
+        filters.Add(filterBuilder.Eq(t => t.StatusCode, statusCode));
         var filter = filterBuilder.And(filters);
 
-        var result = await _traces.CountDocumentsAsync(filter);
-
-        return result;
+        return await _traces.CountDocumentsAsync(filter);
     }
 
     public async Task<Dictionary<DateTime, long>> GetTracesCountByDay(string serviceName, DateTime fromDateTime,
@@ -207,7 +201,7 @@ internal class TraceRepository : MongoDbBaseRepository<Trace>, ITraceRepository
     {
         // Any sort field other than start time or duration falls back to ascending creation time,
         // and the requested order is ignored in that case.
-        var definition = sortBy switch
+        return sortBy switch
         {
             TraceSortBy.StartDateTime => sortOrder == SortOrder.Descending
                 ? Builders<Trace>.Sort.Descending(t => t.StartDateTime.DateTime)
@@ -217,7 +211,5 @@ internal class TraceRepository : MongoDbBaseRepository<Trace>, ITraceRepository
                 : Builders<Trace>.Sort.Ascending(t => t.Duration),
             _ => Builders<Trace>.Sort.Ascending(t => t.CreationTime.DateTime)
         };
-
-        return definition;
     }
 }
