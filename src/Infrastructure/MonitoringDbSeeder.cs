@@ -16,8 +16,6 @@ internal static class MonitoringDbSeeder
         using var scope = serviceProvider.CreateScope();
 
         // Get the required services
-        var context = scope.ServiceProvider.GetService<MonitoringDbContext>()!;
-
         var monitoringSettings = scope.ServiceProvider.GetService<MonitoringSettings>()!;
         var applicationSettings = scope.ServiceProvider.GetService<ApplicationSettings>()!;
 
@@ -30,11 +28,11 @@ internal static class MonitoringDbSeeder
         var serviceRepository = serviceScope.ServiceProvider.GetService<IServiceRepository>()!;
 
         // The unique index on Name allows at most one record per service name.
-        var savedServiceName = serviceRepository.GetByName(monitoringSettings.Service.Name);
+        var savedService = serviceRepository.GetByName(monitoringSettings.Service.Name);
 
         // When no record exists, one is created; otherwise the existing one is kept and only its
         // address and health-check path are overwritten.
-        if (savedServiceName is null)
+        if (savedService is null)
         {
             var service = Service.Create(monitoringSettings.Service.Name, applicationSettings.Default.Url, monitoringSettings.Service.HealthCheckPath);
             
@@ -44,8 +42,8 @@ internal static class MonitoringDbSeeder
         }
 
         // Keeps the stored address in line with the current Default.Url after a redeploy.
-        savedServiceName.Update(applicationSettings.Default.Url, monitoringSettings.Service.HealthCheckPath);
+        savedService.Update(applicationSettings.Default.Url, monitoringSettings.Service.HealthCheckPath);
 
-        serviceRepository.Update(savedServiceName);
+        serviceRepository.Update(savedService);
     }
 }
