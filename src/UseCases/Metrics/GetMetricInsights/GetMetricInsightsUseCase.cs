@@ -51,14 +51,14 @@ internal class GetMetricInsightsUseCase : BaseQueryHandler, IRequestHandler<GetM
             .ToList();
 
         var metricType = await _metricRepository.GetMetricType(request.MetricName);
-        var averageMetricsBySecond = await _metricRepository.GetMetricsBySecond(request.ServiceName, request.MetricName, fromTime, toTime, metricType);
+        var metricsBySecond = await _metricRepository.GetMetricsBySecond(request.ServiceName, request.MetricName, fromTime, toTime, metricType);
 
         // Seconds with no sample repeat the last value seen; seconds before the first sample
         // report 0.
         var lastKnownValue = 0d;
         foreach (var second in allSeconds)
         {
-            if (averageMetricsBySecond.TryGetValue(second, out var value))
+            if (metricsBySecond.TryGetValue(second, out var value))
             {
                 lastKnownValue = value;
             }
