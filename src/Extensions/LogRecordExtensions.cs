@@ -15,7 +15,7 @@ internal static class LogRecordExtensions
 
         // A value that doesn't parse as a double also gives 0, so callers treat 0 as "no
         // duration".
-        return double.TryParse((durationKeyValue.Value.Value)?.ToString(), out var duration)
+        return double.TryParse(durationKeyValue.Value.Value.ToString(), out var duration)
             ? duration
             : 0;
     }

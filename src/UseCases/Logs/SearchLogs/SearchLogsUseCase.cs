@@ -50,7 +50,7 @@ internal class SearchLogsUseCase : BaseQueryHandler, IRequestHandler<SearchLogsR
         return new SearchLogsOutputDto
         {
             Logs = _mapper.Map<IEnumerable<GetLogDto>>(logs),
-            LogLevels = Enum.GetValues(typeof(LogLevel)).Cast<LogLevel>()
+            LogLevels = Enum.GetValues<LogLevel>()
                 .ToDictionary(
                 l => l, 
                 l => levelCounts.TryGetValue(l, out var count) ? count : 0)
