@@ -128,13 +128,6 @@ internal class MongoLogExporter : BaseExporter<LogRecord>
         var log = Log.Create(trace.Id, trace.ActorId, trace.ServiceName, logRecord.FormattedMessage, (LogLevel)logRecord.LogLevel, logRecord.Exception?.ToString(), logRecord.CategoryName);
         log.SetDuration(logRecord.GetLogDuration());
 
-        if (log.LogLevel == LogLevel.Debug)
-        {
-            _logRepository.Add(log);
-        }
-        else
-        {
-            _logRepository.Add(log);
-        }
+        _logRepository.Add(log);
     }
 }
